@@ -21,6 +21,8 @@ namespace TaldaLin.Radio
         private readonly List<RadioAstronomySource> _sources = new();
         private readonly HashSet<string> _activeSources = new();
 
+        public IReadOnlyList<RadioAstronomySource> Sources => _sources;
+
         private RadioAstronomyManager()
         {
             // Dummy source for testing: e.g., "Vega" at RA=279.234 deg, Dec=+38.783 deg

@@ -186,6 +186,7 @@ public class TaldaLin
             }
 
             // Feed pose into radio system
+            _vesselBeacons.Update(rocket, receiverPosCcf);
             rm.SetReceiverPose(receiverPosCcf, forward);
             RadarManager.Instance.SetPose(receiverPosCcf, forward);
             RadarManager.Instance.Update((float)dt);
@@ -204,6 +205,9 @@ public class TaldaLin
         }
 
         rm.Update((float)dt);
+
+        if (_showRadarAltWindow)
+            DrawRadarAltimeterDebug(rocket);
 
         // Draw ImGui receiver panel
         ReceiverPanel.Instance.Draw();
