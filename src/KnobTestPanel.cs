@@ -260,8 +260,8 @@ namespace TaldaLin.Radio
             draw.AddCircle(center, radius, rim, 32, 2.0f);
             draw.AddCircleFilled(center, radius * 0.55f, cap);
 
-            // The pointer sweeps 270 degrees from 225 to -45 deg in screen angles, e.g. 0.5 points
-            // straight up.
+            // The pointer sweeps 270 degrees from 225 to -45 deg counter-clockwise from +X; screen Y
+            // grows downward, so the sine is subtracted and 0.5 points straight up.
             float angleMin = (float)(Math.PI * 1.25);
             float angleMax = (float)(-Math.PI * 0.25);
             float angle = angleMin + (angleMax - angleMin) * value;
@@ -271,11 +271,11 @@ namespace TaldaLin.Radio
 
             var p1 = new float2(
                 center.X + MathF.Cos(angle) * pointerLen,
-                center.Y + MathF.Sin(angle) * pointerLen);
+                center.Y - MathF.Sin(angle) * pointerLen);
 
             var p0 = new float2(
                 center.X - MathF.Cos(angle) * innerLen,
-                center.Y - MathF.Sin(angle) * innerLen);
+                center.Y + MathF.Sin(angle) * innerLen);
 
             draw.AddLine(p0, p1, pointer, 3.0f);
 
@@ -284,10 +284,9 @@ namespace TaldaLin.Radio
 
         private static string FormatFrequency(double hz)
         {
-            double mhz = hz / 1_000_000.0;
-            // Formats megahertz with a fixed pattern, e.g. 145.8 MHz is shown from the value
-            // 145.8.
-            return mhz.ToString("000.000.000");
+            long wholeHz = (long)Math.Round(hz);
+            // Groups MHz, kHz and Hz with dots, e.g. 145.8 MHz is shown as 145.800.000.
+            return $"{wholeHz / 1_000_000:000}.{wholeHz / 1_000 % 1_000:000}.{wholeHz % 1_000:000}";
         }
     }
 }

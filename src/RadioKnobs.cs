@@ -127,10 +127,17 @@ namespace TaldaLin.Radio
         // --------------------------------------------------------------------
         // Absolute knob (normalized): returns true if value changed
         // --------------------------------------------------------------------
+        // Unsnapped value of each stepped knob with the value it snapped to, so moves smaller than
+        // a step add up across frames
+        private static readonly Dictionary<string, (float Raw, float Snapped)> _knobRaw = new();
+
         public static bool Draw(string id, ref float value, in KnobParams p)
         {
             // 1) Clamp for sanity
             value = Math.Clamp(value, p.MinValue, p.MaxValue);
+            // A stepped knob goes on from its unsnapped value unless the caller has set another
+            if (p.SnapToStep && _knobRaw.TryGetValue(id, out var kept) && kept.Snapped == value)
+                value = kept.Raw;
 
             // 2) Map to normalized 0–1 (visual + interaction space)
             float maxMin = p.MaxValue - p.MinValue;
@@ -161,7 +168,9 @@ namespace TaldaLin.Radio
                 // the value 0.73 becomes 0.75. Clamping again keeps a rounded value within range
                 // when the range is not a whole number of steps.
                 float snapped = MathF.Round(value / p.Step) * p.Step;
+                float raw = value;
                 value = Math.Clamp(snapped, p.MinValue, p.MaxValue);
+                _knobRaw[id] = (raw, value);
             }
 
             // Reports only whether the knob is held, so a wheel turn or a snap that moves the

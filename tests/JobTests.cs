@@ -146,22 +146,24 @@ namespace TaldaLin.Tests
             h.Frame(() => ImGui.Click("Knob Test"));
             string screen = h.Frame(() => ImGui.Drag("##knob_fine", -1000));
             Assert.Contains("| Offset: +25000.0 Hz", screen);
-            Assert.Contains("| Current: 145.825000", screen);
+            Assert.Contains("| Current: 145.825.000", screen);
             screen = h.Frame(() => ImGui.Drag("##knob_fine", 1000));
             Assert.Contains("| 145.825 MHz", screen);
-            Assert.Contains("| Current: 145.775000", screen);
+            Assert.Contains("| Current: 145.775.000", screen);
 
             h.Frame(() => ImGui.Click("Capture Current as Base"));
             screen = h.Frame();
-            Assert.Contains("| Base Frequency (anchor for fine tune): 145.775000", screen);
+            Assert.Contains("| Base Frequency (anchor for fine tune): 145.775.000", screen);
             Assert.Contains("| Offset: 0 Hz", screen);
-            Assert.Contains("| Current: 145.775000", screen);
+            Assert.Contains("| Current: 145.775.000", screen);
 
             Assert.Contains("| Level: 0.65", h.Frame(() => ImGui.Wheel("##knob_volume", -2)));
             h.Frame(() => ImGui.Drag("##knob_fine", -100));
             screen = h.Frame(() => ImGui.Click("Reset All Knobs"));
             Assert.Contains("| Level: 0.70", screen);
             Assert.Contains("| Offset: 0 Hz", screen);
+            h.Frame(() => ImGui.Drag("##knob_volume", 3));
+            Assert.Contains("| Level: 0.75", h.Frame(() => ImGui.Drag("##knob_volume", 3)));
 
             Assert.DoesNotContain("+-- Knob Test", h.Frame(() => ImGui.Click("Knob Test")));
         }
