@@ -124,13 +124,13 @@ namespace TaldaLin.Radio
             tickCount:    6
         );
 
-        // --------------------------------------------------------------------
-        // Absolute knob (normalized): returns true if value changed
-        // --------------------------------------------------------------------
         // Unsnapped value of each stepped knob with the value it snapped to, so moves smaller than
         // a step add up across frames
         private static readonly Dictionary<string, (float Raw, float Snapped)> _knobRaw = new();
 
+        // --------------------------------------------------------------------
+        // Absolute knob (normalized): returns true if value changed
+        // --------------------------------------------------------------------
         public static bool Draw(string id, ref float value, in KnobParams p)
         {
             // 1) Clamp for sanity
