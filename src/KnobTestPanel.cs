@@ -1,6 +1,5 @@
 using System;
 using Brutal.ImGuiApi;
-using TaldaLin.Radio;
 using Brutal.Numerics;
 
 namespace TaldaLin.Radio

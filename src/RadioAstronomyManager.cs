@@ -42,8 +42,8 @@ namespace TaldaLin.Radio
         /// <summary>
         /// Call once per frame after Program.ControlledVehicle pose has been sampled.
         /// </summary>
-        public void Update(float deltaTime, global::KSA.Celestial parentBody,
-    global::System.Numerics.Vector3 receiverForwardCcf, double tunedFrequencyHz)
+        public void Update(float deltaTime, Celestial parentBody,
+            Vector3 receiverForwardCcf, double tunedFrequencyHz)
         {
             // 1) Convert pointing to CCI axes (where the sky lives)
             double3 fwdCcf = new double3(

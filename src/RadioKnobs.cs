@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Brutal.ImGuiApi;
 using Brutal.Numerics;
-using TaldaLin.Radio;
 
 namespace TaldaLin.Radio
 {

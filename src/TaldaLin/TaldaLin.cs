@@ -25,9 +25,9 @@ public class TaldaLin
     /// Converts a pointing vector to RA/Dec in degrees; the results are computed but not used
     /// further here.
     /// </summary>
-    private void LogPointingRaDec(global::System.Numerics.Vector3 forward)
+    private void LogPointingRaDec(System.Numerics.Vector3 forward)
     {
-        forward = global::System.Numerics.Vector3.Normalize(forward);
+        forward = System.Numerics.Vector3.Normalize(forward);
 
         double x = forward.X;
         double y = forward.Y;
@@ -53,7 +53,7 @@ public class TaldaLin
         var parent = vehicle.Orbit.Parent;
 
         // Transform position from Cci to Ccf (Earth-Centered Fixed)
-        double3 posCcf = ((global::KSA.Celestial)(object)parent).GetCci2Ccf() * vehicle.GetPositionCci();
+        double3 posCcf = ((Celestial)parent).GetCci2Ccf() * vehicle.GetPositionCci();
 
         double x = posCcf[0];
         double y = posCcf[1];
@@ -130,7 +130,7 @@ public class TaldaLin
         var manager = RadioManager.Instance;
 
         // Only logs when the VhfSat band is absent; initialization continues either way.
-        if (!manager.Bands.TryGetValue(RadioBand.VhfSat, out var def))
+        if (!manager.Bands.TryGetValue(RadioBand.VhfSat, out _))
         {
             Console.WriteLine("[TaldaLin] ERROR: VhfSat band not found in manager.Bands");
         }
@@ -155,7 +155,7 @@ public class TaldaLin
             double lat = pos.X * 180.0 / Math.PI;
             double lon = pos.Y * 180.0 / Math.PI;
 
-            global::KSA.Celestial parent = (global::KSA.Celestial)(object)rocket.Orbit.Parent;
+            Celestial parent = (Celestial)rocket.Orbit.Parent;
             double3 posCcf = parent.GetCci2Ccf() * rocket.GetPositionCci();
             var receiverPosCcf = new System.Numerics.Vector3(
                 (float)posCcf.X,
@@ -172,7 +172,7 @@ public class TaldaLin
             // handed on is in one frame.
             double3 mountCcf = parent.GetCci2Ccf() * mountCce;
 
-            var forward = global::System.Numerics.Vector3.Normalize(new System.Numerics.Vector3(
+            var forward = System.Numerics.Vector3.Normalize(new System.Numerics.Vector3(
                 (float)mountCcf.X,
                 (float)mountCcf.Y,
                 (float)mountCcf.Z));
@@ -212,7 +212,7 @@ public class TaldaLin
         // Draw ImGui receiver panel
         ReceiverPanel.Instance.Draw();
     }
-    private void ApplySkyTargetAutopilot(KSA.Vehicle rocket)
+    private void ApplySkyTargetAutopilot(Vehicle rocket)
     {
         var rm = RadioManager.Instance;
 
