@@ -70,16 +70,10 @@ namespace TaldaLin.Radio
             // ===== BASE FREQUENCY / RESET =====
             ImGui.Text("Base Frequency (anchor for fine tune):");
             ImGui.SameLine();
-            {
-                var colCurrent = new float4(0.8f, 0.9f, 1.0f, 1.0f);
-                ImGui.TextColored(colCurrent, FormatFrequency(_baseFreqHz));
-            }
+            ImGui.TextColored(new float4(0.8f, 0.9f, 1.0f, 1.0f), FormatFrequency(_baseFreqHz));
 
             // Small spacer
-            {
-                float2 spacing = new float2(0.0f, 4.0f);
-                ImGui.Dummy(spacing);
-            }
+            ImGui.Dummy(new float2(0.0f, 4.0f));
 
             // Capturing also zeroes the fine offset so the tuned frequency does not jump by the
             // old offset.
@@ -120,19 +114,10 @@ namespace TaldaLin.Radio
             // elsewhere with base plus offset.
             mgr.SetFrequency(freqHz);
 
-            {
-                ImString txt = $"Offset: {offsetHz:+0.0;-0.0;0} Hz";
-                ImGui.Text(txt);
-            }
-            {
-                ImString txt = $"Current: {FormatFrequency(mgr.TunedFrequencyHz)}";
-                ImGui.Text(txt);
-            }
+            ImGui.Text($"Offset: {offsetHz:+0.0;-0.0;0} Hz");
+            ImGui.Text($"Current: {FormatFrequency(mgr.TunedFrequencyHz)}");
 
-            {
-                float2 spacing = new float2(0.0f, 8.0f);
-                ImGui.Dummy(spacing);
-            }
+            ImGui.Dummy(new float2(0.0f, 8.0f));
 
             ImGui.Text("Channel Selector:");
             // Selector with detents at 0..7; the float value is truncated to an int channel below.
@@ -140,10 +125,7 @@ namespace TaldaLin.Radio
             RadioKnobs.Draw("##knob_channel", ref _channelIndex, in chanParams);
 
             int chanIdx = (int)_channelIndex;
-            {
-                ImString txt = $"Channel: {chanIdx}";
-                ImGui.Text(txt);
-            }
+            ImGui.Text($"Channel: {chanIdx}");
 
             ImGui.NextColumn();
 
@@ -154,36 +136,21 @@ namespace TaldaLin.Radio
             ImGui.Text("Volume (AF Gain):");
             ImGui.SameLine();
             RadioKnobs.Draw("##knob_volume", ref _volume, RadioKnobs.Volume);
-            {
-                ImString txt = $"Level: {_volume:0.00}";
-                ImGui.Text(txt);
-            }
+            ImGui.Text($"Level: {_volume:0.00}");
 
-            {
-                float2 spacing = new float2(0.0f, 8.0f);
-                ImGui.Dummy(spacing);
-            }
+            ImGui.Dummy(new float2(0.0f, 8.0f));
 
             ImGui.Text("Squelch:");
             ImGui.SameLine();
             RadioKnobs.Draw("##knob_squelch", ref _squelch, RadioKnobs.Squelch);
-            {
-                ImString txt = $"Threshold: {_squelch:0.00}";
-                ImGui.Text(txt);
-            }
+            ImGui.Text($"Threshold: {_squelch:0.00}");
 
-            {
-                float2 spacing = new float2(0.0f, 8.0f);
-                ImGui.Dummy(spacing);
-            }
+            ImGui.Dummy(new float2(0.0f, 8.0f));
 
             ImGui.Text("Generic 0–1:");
             ImGui.SameLine();
             RadioKnobs.Draw("##knob_generic", ref _generic, RadioKnobs.Generic01);
-            {
-                ImString txt = $"Value: {_generic:0.000}";
-                ImGui.Text(txt);
-            }
+            ImGui.Text($"Value: {_generic:0.000}");
 
             ImGui.Columns(1);
 
@@ -203,9 +170,7 @@ namespace TaldaLin.Radio
             float radius = size * 0.5f;
             var center = new float2(origin.X + radius, origin.Y + radius);
 
-            ImString idStr = id;
-            float2 buttonSize = new float2(size, size);
-            ImGui.InvisibleButton(idStr, buttonSize);
+            ImGui.InvisibleButton(id, new float2(size, size));
 
             bool active = ImGui.IsItemActive();
             bool hovered = ImGui.IsItemHovered();

@@ -43,9 +43,8 @@ namespace TaldaLin.Radio
                 string b612Path = Path.Combine(fontsRoot, "B612-Regular.ttf");
                 if (File.Exists(b612Path))
                 {
-                    ImString b612Span = new ImString(b612Path.AsSpan());
                     B612Font = atlas.AddFontFromFileTTF(
-                        b612Span,
+                        new ImString(b612Path.AsSpan()),
                         UiFontSize);
                     _hasB612 = true;
                     Console.WriteLine($"[TaldaLin][Fonts] Loaded B612 from {b612Path}");
@@ -63,9 +62,8 @@ namespace TaldaLin.Radio
                 string digPath = Path.Combine(fontsRoot, "digital-7.ttf");
                 if (File.Exists(digPath))
                 {
-                    ImString digSpan = new ImString(digPath.AsSpan());
                     Digital7Font = atlas.AddFontFromFileTTF(
-                        digSpan,
+                        new ImString(digPath.AsSpan()),
                         FreqFontSizeLrg);
                     _hasDigital7 = true;
                     Console.WriteLine($"[TaldaLin][Fonts] Loaded Digital-7 from {digPath}");

@@ -36,13 +36,11 @@ namespace TaldaLin.Radio
 
             if (ImGui.Begin("RF Receiver", ref open, flags))
             {
-                ImString band = $"Band: {mgr.CurrentBand}";
-                ImGui.Text(band);
+                ImGui.Text($"Band: {mgr.CurrentBand}");
 
                 if (RadioFonts.HasDigital7)
                     ImGui.PushFont(RadioFonts.Digital7Font);
-                ImString freq = $"{mgr.TunedFrequencyHz / 1_000_000.0:0.000} MHz";
-                ImGui.Text(freq);
+                ImGui.Text($"{mgr.TunedFrequencyHz / 1_000_000.0:0.000} MHz");
                 if (RadioFonts.HasDigital7)
                     ImGui.PopFont();
 
@@ -62,8 +60,7 @@ namespace TaldaLin.Radio
                 if (detents != 0)
                     mgr.SetFrequency(mgr.TunedFrequencyHz + detents * TuneStepHz);
 
-                ImString rx = $"RX: {mgr.ReceivedTransmitter?.Identifier ?? "--"}";
-                ImGui.Text(rx);
+                ImGui.Text($"RX: {mgr.ReceivedTransmitter?.Identifier ?? "--"}");
 
                 ImGui.Separator();
 

@@ -104,8 +104,7 @@ public class TaldaLin
                 try
                 {
                     double agl = rocket.GetRadarAltitude();
-                    ImString text = $"AGL: {agl:F1} m";
-                    ImGui.Text(text);
+                    ImGui.Text($"AGL: {agl:F1} m");
                 }
                 catch (Exception)
                 {
