@@ -14,9 +14,9 @@ namespace TaldaLin.Radio
         public static KnobTestPanel Instance => _lazy.Value;
 
         // All values are normalized 0..1 for now
-        private float _volume = 0.7f;
-        private float _squelch = 0.2f;
-        private float _generic = 0.5f;
+        private float _volume = RadioKnobs.Volume.DefaultValue;
+        private float _squelch = RadioKnobs.Squelch.DefaultValue;
+        private float _generic = RadioKnobs.Generic01.DefaultValue;
 
         // Current Hz anchor ("middle" of the fine-tune range)
         private double _baseFreqHz = 145_800_000.0;
@@ -85,10 +85,10 @@ namespace TaldaLin.Radio
             ImGui.SameLine();
             if (ImGui.Button("Reset All Knobs"))
             {
-                _fineOffsetNorm = 0.0f;
+                _fineOffsetNorm = RadioKnobs.FineTune.DefaultValue;
                 _volume = RadioKnobs.Volume.DefaultValue;
                 _squelch = RadioKnobs.Squelch.DefaultValue;
-                _generic = 0.5f;
+                _generic = RadioKnobs.Generic01.DefaultValue;
                 _channelIndex = 0.0f;
             }
 

@@ -139,11 +139,11 @@ namespace TaldaLin.Radio
                 value = kept.Raw;
 
             // 2) Map to normalized 0–1 (visual + interaction space)
-            float maxMin = p.MaxValue - p.MinValue;
+            float range = p.MaxValue - p.MinValue;
             // A zero or near-zero range would divide by zero, so the pointer is parked at mid-arc
             // instead.
-            float normalized = maxMin > 1e-6f
-                ? (value - p.MinValue) / maxMin
+            float normalized = range > 1e-6f
+                ? (value - p.MinValue) / range
                 : 0.5f;
 
             // 3) Reuse the existing 0–1 knob drawing + input logic
@@ -158,7 +158,7 @@ namespace TaldaLin.Radio
             );
 
             // 4) Map normalized back to [Min, Max]
-            value = p.MinValue + normalized * maxMin;
+            value = p.MinValue + normalized * range;
 
             // 5) Optional detents / stepping
             if (p.SnapToStep && p.Step > 0f)

@@ -163,9 +163,9 @@ public class TaldaLin
 
             // The mount axis is body +X, taken as the antenna boresight; changing it changes where
             // every receiver calculation points.
-            double3 mountOffsetCce = new double3(1, 0, 0);
+            double3 mountAxisBody = new double3(1, 0, 0);
 
-            double3 mountCce = rocket.Body2Cce * mountOffsetCce;
+            double3 mountCce = rocket.Body2Cce * mountAxisBody;
 
             // Body2Cce output is rotated with the same Cci2Ccf matrix as the position, so the pose
             // handed on is in one frame.
